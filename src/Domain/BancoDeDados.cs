@@ -3,6 +3,7 @@ namespace Pritatec.Setup.Core.Domain
     using Pritatec.Setup.Core.Domain.Interfaces;
     using Pritatec.Setup.Core.Services;
     using Pritatec.Setup.Core.Services.Interfaces;
+    using Pritatec.Setup.Core.Services.Versoes;
     using Pritatec.Setup.Core.Utils;
     using System;
     using System.Collections.Generic;

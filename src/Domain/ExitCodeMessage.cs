@@ -8,7 +8,7 @@ namespace Pritatec.Setup.Core.Domain
         private readonly bool _isError;
         private readonly string _message;
 
-        public ExitCodeMessage(bool isError, int exitCode, string message)
+        public ExitCodeMessage(bool isError, int exitCode, string message = null)
         {
             _isError = isError;
             _exitCode = exitCode;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Pritatec.Setup.Core.Services.Interfaces;
 using Pritatec.Setup.Core.Utils;
 
-namespace Pritatec.Setup.Core.Services
+namespace Pritatec.Setup.Core.Services.Versoes
 {
     public class VersionController : IVersionController
     {

@@ -1,0 +1,49 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
+
+namespace Pritatec.Setup.Core.Tests
+{
+    /// <summary>
+    /// Files the tests make: a folder of their own, .NET assemblies of a given version and 7z
+    /// packages made with p7zip's 7z.
+    /// </summary>
+    internal static class TestFiles
+    {
+        public static string NewFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "pritatec-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        public static string WriteAssembly(string path, Version version)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            var name = new AssemblyName(Path.GetFileNameWithoutExtension(path)) { Version = version };
+            var builder = AppDomain.CurrentDomain.DefineDynamicAssembly(name, AssemblyBuilderAccess.Save, Path.GetDirectoryName(path));
+            builder.DefineDynamicModule(name.Name, Path.GetFileName(path));
+            builder.Save(Path.GetFileName(path));
+            return path;
+        }
+
+        /// <summary>
+        /// Packs the given paths, relative to folder, into archive with 7z.
+        /// </summary>
+        public static string Write7z(string archive, string folder, params string[] paths)
+        {
+            var process = Process.Start(new ProcessStartInfo("7z", $"a \"{archive}\" {string.Join(" ", paths)}")
+            {
+                WorkingDirectory = folder,
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            });
+            process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            if (process.ExitCode != 0) throw new InvalidOperationException("7z failed for " + archive);
+            return archive;
+        }
+    }
+}
