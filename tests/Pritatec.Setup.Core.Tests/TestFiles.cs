@@ -3,6 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Reflection.Emit;
+using Xunit;
+
+// The tests share PritatecEnvironment's static fields and the registry, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Pritatec.Setup.Core.Tests
 {
