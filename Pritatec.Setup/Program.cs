@@ -112,7 +112,7 @@ namespace Pritatec.Setup
         {
             var installProcess = (IInstallProcess)sender;
             var linha = $"{installProcess.Name}: {installProcess.ResultDescription} {installProcess.StatusDescription}".TrimEnd();
-            if (linha != _ultimaLinha)
+            if (e.PropertyName == nameof(IInstallProcess.StatusDescription) && linha != _ultimaLinha)
             {
                 Console.WriteLine(_ultimaLinha = linha);
             }

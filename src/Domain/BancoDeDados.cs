@@ -248,9 +248,9 @@ namespace Pritatec.Setup.Core.Domain
             VersionController downloadServices = new VersionController();
 
             IApiResponse<Versao> lastVersionResponse = downloadServices.GetLastVersion();
-            // This is stored before the error check, so any non-null value stored here makes later
+            // Stored only when the service answered; any non-null value stored here makes later
             // calls skip the query.
-            PritatecEnvironment.LastVersion = lastVersionResponse.DeserializeResponse();
+            PritatecEnvironment.LastVersion = lastVersionResponse.HasError ? null : lastVersionResponse.DeserializeResponse();
 
             DownloadComErro = lastVersionResponse.HasError;
 

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Reflection.Emit;
 using Xunit;
@@ -16,6 +18,30 @@ namespace Pritatec.Setup.Core.Tests
     /// </summary>
     internal static class TestFiles
     {
+        public static readonly string RepoFolder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
+
+        /// <summary>
+        /// An address on this machine where nothing listens.
+        /// </summary>
+        public static string NowhereUrl => $"http://127.0.0.1:{FreePort()}/api/";
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Puts folder first on PATH, where Process.Start looks for msiexec.exe.
+        /// </summary>
+        public static void PutOnPath(string folder)
+        {
+            Environment.SetEnvironmentVariable("PATH", folder + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+        }
+
         public static string NewFolder()
         {
             var folder = Path.Combine(Path.GetTempPath(), "pritatec-tests", Guid.NewGuid().ToString("N"));

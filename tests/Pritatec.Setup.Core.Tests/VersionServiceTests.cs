@@ -1,0 +1,69 @@
+using Pritatec.Setup.Core.Domain.BancosDeDados;
+using Pritatec.Setup.Core.Services.Versoes;
+using Pritatec.Setup.Core.Utils;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Pritatec.Setup.Core.Tests
+{
+    public class VersionServiceTests : IClassFixture<VersionServiceFixture>
+    {
+        private readonly VersionServiceFixture _service;
+
+        public VersionServiceTests(VersionServiceFixture service)
+        {
+            _service = service;
+            PritatecEnvironment.UrlApiControleDeVersao = service.Server.ApiUrl;
+            PritatecEnvironment.OriginDirectory = TestFiles.NewFolder();
+            PritatecEnvironment.BitProcess = "x64";
+            PritatecEnvironment.LastVersion = null;
+        }
+
+        [Fact]
+        public void VersionControllerAsksTheService()
+        {
+            var versionController = new VersionController();
+
+            var ultima = versionController.GetLastVersion().DeserializeResponse();
+            Assert.Equal((2, "7.3.0"), (ultima.Id, ultima.Nome));
+            Assert.Equal(1, versionController.GetVersionByName("7.2.0").DeserializeResponse().Id);
+            var pacotes = versionController.GetVersionDetails(2).DeserializeResponse();
+            Assert.Equal(new[] { "Sql-LocalDb-x64", "Sql-LocalDb-x86", "Sql-Server-2014" }, pacotes.Select(x => x.Aplicativo));
+            Assert.Equal(_service.Server.ApiUrl.Replace("api/", "arquivos/SQLServer2014Setup.exe"), pacotes[2].LinkFTP);
+
+            PritatecEnvironment.UrlApiControleDeVersao = TestFiles.NowhereUrl;
+            Assert.True(versionController.GetLastVersion().HasError);
+        }
+
+        [Fact]
+        public void DownloadsTheLocalDbInstallerOfTheLastVersion()
+        {
+            var localDb = new BancoDeDadosFactory(new VersionController()).CreateLocalDb();
+            Assert.False(localDb.JaBaixado);
+
+            localDb.ExecutarDownloadDoInstalador();
+            var espera = Stopwatch.StartNew();
+            while (!localDb.JaBaixado && !localDb.DownloadComErro && espera.ElapsedMilliseconds < 10000) Thread.Sleep(50);
+
+            Assert.True(localDb.JaBaixado);
+            Assert.False(localDb.DownloadComErro);
+            Assert.Equal(File.ReadAllText("SqlLocalDB.msi"), File.ReadAllText(Path.Combine(PritatecEnvironment.OriginDirectory, "SqlLocalDB_x64.msi")));
+        }
+
+        [Fact]
+        public void DownloadOfATagTheServiceDoesNotListEndsInError()
+        {
+            PritatecEnvironment.BitProcess = "arm64";
+            var localDb = new BancoDeDadosFactory(new VersionController()).CreateLocalDb();
+
+            localDb.ExecutarDownloadDoInstalador();
+
+            Assert.True(localDb.DownloadComErro);
+            Assert.False(localDb.JaBaixado);
+            Assert.False(localDb.Processando);
+        }
+    }
+}
