@@ -1,3 +1,4 @@
+using Microsoft.Win32;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -13,11 +14,20 @@ using Xunit;
 namespace Pritatec.Setup.Core.Tests
 {
     /// <summary>
-    /// Files the tests make: a folder of their own, .NET assemblies of a given version and 7z
+    /// Files the tests make: a registry and folders of their own, .NET assemblies of a given version and 7z
     /// packages made with p7zip's 7z.
     /// </summary>
     internal static class TestFiles
     {
+        public const string Uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+
+        static TestFiles()
+        {
+            // The tests write to a registry of their own, seeded as Windows has it.
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", NewFolder());
+            Registry.LocalMachine.CreateSubKey(Uninstall).Dispose();
+        }
+
         public static readonly string RepoFolder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
 
         /// <summary>
