@@ -1,9 +1,6 @@
 using Microsoft.Win32;
 using Pritatec.Setup.Core.Domain;
 using Pritatec.Setup.Core.Domain.Interfaces;
-using Pritatec.Setup.Core.Services.InstallSteps.Factory;
-using Pritatec.Setup.Core.Services.RegistrosDoWindows;
-using Pritatec.Setup.Core.Utils;
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -30,7 +27,7 @@ namespace Pritatec.Setup.Core.Tests
             File.WriteAllText(pacote, "não é um 7z");
 
             var configuracoes = new ConfiguracoesDaInstalacao { DiretorioDeInstalacao = _instalacao, VersaoDeInstalacaoDoLoja = new VersaoInstalacao(new Version(5, 6, 7, 8), pacote) };
-            new InstallStepFactory(configuracoes, new PritatecUtil(), new RegistroDoWindows(), _processos, null).Create().Single().Execute(CancellationToken.None);
+            TestFiles.CreateSteps(configuracoes, _processos).Single().Execute(CancellationToken.None);
 
             Assert.True(_processos.Single().Finished, _processos.Single().ResultDescription);
             Assert.False(_processos.Single().HasError);
@@ -49,7 +46,7 @@ namespace Pritatec.Setup.Core.Tests
             var ausente = new VersaoInstalacao(new Version(1, 0), Path.Combine(_instalacao, "ausente.7z"));
             var configuracoes = new ConfiguracoesDaInstalacao { DiretorioDeInstalacao = _instalacao, VersaoDeInstalacaoDoCaixa = ausente, VersaoDeInstalacaoDoMultiSat = ausente };
 
-            foreach (var step in new InstallStepFactory(configuracoes, new PritatecUtil(), new RegistroDoWindows(), _processos, null).Create())
+            foreach (var step in TestFiles.CreateSteps(configuracoes, _processos))
             {
                 step.Execute(CancellationToken.None);
             }

@@ -1,14 +1,12 @@
 using Pritatec.Setup.Core.Domain;
 using Pritatec.Setup.Core.Domain.BancosDeDados;
 using Pritatec.Setup.Core.Domain.Interfaces;
-using Pritatec.Setup.Core.Services.InstallSteps.Factory;
 using Pritatec.Setup.Core.Services.InstallSteps.LocalDb;
 using Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Caixa;
 using Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Legado;
 using Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Loja;
 using Pritatec.Setup.Core.Services.InstallSteps.Pritatec.MultiSat;
 using Pritatec.Setup.Core.Services.InstallSteps.SqlServer;
-using Pritatec.Setup.Core.Services.RegistrosDoWindows;
 using Pritatec.Setup.Core.Services.Versoes;
 using Pritatec.Setup.Core.Utils;
 using System;
@@ -41,14 +39,14 @@ namespace Pritatec.Setup.Core.Tests
                 VersaoDeInstalacaoDoMultiSat = versao
             };
             var processos = new ObservableCollection<IInstallProcess>();
-            var steps = new InstallStepFactory(todas, new PritatecUtil(), new RegistroDoWindows(), processos, null).Create();
+            var steps = TestFiles.CreateSteps(todas, processos);
 
             Assert.Equal(new[] { typeof(LocalDbInstaller), typeof(SqlServerInstaller), typeof(PritatecLegadoInstallStep), typeof(PritatecCaixaInstallStep), typeof(PritatecLojaInstallStep), typeof(PritatecMultiSatInstallStep) }, steps.Select(x => x.GetType()));
             Assert.Equal(new[] { "Local DB", "Sql Server", "Pritatec Windows", "Pritatec Caixa", "Pritatec Loja", "Pritatec MultiSat" }, processos.Select(x => x.Name));
 
             var algumas = new ConfiguracoesDaInstalacao { MigrarOPritatecLegadoParaLocalDb = true, VersaoDeInstalacaoDoLoja = versao };
             processos.Clear();
-            steps = new InstallStepFactory(algumas, new PritatecUtil(), new RegistroDoWindows(), processos, null).Create();
+            steps = TestFiles.CreateSteps(algumas, processos);
 
             Assert.Equal(new[] { typeof(PritatecLegadoInstallStep), typeof(PritatecLojaInstallStep) }, steps.Select(x => x.GetType()));
             Assert.Equal(new[] { "Pritatec Windows", "Pritatec Loja" }, processos.Select(x => x.Name));

@@ -2,9 +2,7 @@ using Microsoft.Win32;
 using Pritatec.Setup.Core.Domain;
 using Pritatec.Setup.Core.Domain.Interfaces;
 using Pritatec.Setup.Core.Helper;
-using Pritatec.Setup.Core.Services.InstallSteps.Factory;
 using Pritatec.Setup.Core.Services.RegistrosDoWindows;
-using Pritatec.Setup.Core.Utils;
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -65,26 +63,6 @@ namespace Pritatec.Setup.Core.Tests
             }
         }
 
-        [Fact]
-        public void ArquivoDevOpsGivesTheUrlOfItsSettingsFile()
-        {
-            var arquivo = Path.Combine(Path.GetPathRoot(AppDomain.CurrentDomain.BaseDirectory), "Temp", "arquivo_devops.xml");
-            var anterior = File.Exists(arquivo) ? File.ReadAllText(arquivo) : null;
-            try
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(arquivo));
-                File.WriteAllText(arquivo, "<root><conexao apiAtualizacaoUrl=\"http://versoes.test/api/\" /></root>");
-                Assert.Equal("http://versoes.test/api/", new ArquivoDevOps().CarregarUrlApiControleDeVersao());
-
-                File.Delete(arquivo);
-                Assert.Null(new ArquivoDevOps().CarregarUrlApiControleDeVersao());
-            }
-            finally
-            {
-                if (anterior != null) File.WriteAllText(arquivo, anterior);
-            }
-        }
-
         private void RegistrarPritatecWindows(Version versao)
         {
             TestFiles.WriteAssembly(Path.Combine(_legado, "Administrativo", "Pritatec.exe"), versao);
@@ -97,7 +75,7 @@ namespace Pritatec.Setup.Core.Tests
 
         private void Executar(ConfiguracoesDaInstalacao configuracoes)
         {
-            new InstallStepFactory(configuracoes, new PritatecUtil(), new RegistroDoWindows(), _processos, null).Create().Single().Execute(CancellationToken.None);
+            TestFiles.CreateSteps(configuracoes, _processos).Single().Execute(CancellationToken.None);
         }
     }
 }

@@ -2,8 +2,6 @@ using Pritatec.Setup.Core.Domain;
 using Pritatec.Setup.Core.Domain.BancosDeDados;
 using Pritatec.Setup.Core.Domain.Interfaces;
 using Pritatec.Setup.Core.Services.InstallSteps;
-using Pritatec.Setup.Core.Services.InstallSteps.Factory;
-using Pritatec.Setup.Core.Services.RegistrosDoWindows;
 using Pritatec.Setup.Core.Services.Versoes;
 using Pritatec.Setup.Core.Utils;
 using System;
@@ -25,7 +23,6 @@ namespace Pritatec.Setup.Core.Tests
             PritatecEnvironment.OriginDirectory = TestFiles.NewFolder();
             PritatecEnvironment.BitProcess = "x64";
             PritatecEnvironment.LastVersion = null;
-            TestFiles.PutOnPath(Path.Combine(TestFiles.RepoFolder, "stubs", "msiexec"));
         }
 
         [Fact]
@@ -78,7 +75,7 @@ namespace Pritatec.Setup.Core.Tests
         {
             new BancoDeDadosFactory(new VersionController()).CreateLocalDb();
             var configuracoes = new ConfiguracoesDaInstalacao { InstalarLocalDb = true };
-            return new InstallStepFactory(configuracoes, new PritatecUtil(), new RegistroDoWindows(), _processos, null).Create().Single();
+            return TestFiles.CreateSteps(configuracoes, _processos).Single();
         }
     }
 }

@@ -1,5 +1,12 @@
 using Microsoft.Win32;
+using Pritatec.Setup.Core.Domain.Interfaces;
+using Pritatec.Setup.Core.Services.InstallSteps;
+using Pritatec.Setup.Core.Services.InstallSteps.Factory;
+using Pritatec.Setup.Core.Services.RegistrosDoWindows;
+using Pritatec.Setup.Core.Utils;
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -14,8 +21,8 @@ using Xunit;
 namespace Pritatec.Setup.Core.Tests
 {
     /// <summary>
-    /// Files the tests make: a registry and folders of their own, .NET assemblies of a given version and 7z
-    /// packages made with p7zip's 7z.
+    /// What the tests make: a registry and folders of their own, .NET assemblies of a given
+    /// version, 7z packages made with p7zip's 7z, and the install steps.
     /// </summary>
     internal static class TestFiles
     {
@@ -23,9 +30,11 @@ namespace Pritatec.Setup.Core.Tests
 
         static TestFiles()
         {
-            // The tests write to a registry of their own, seeded as Windows has it.
+            // The tests write to a registry of their own, seeded as Windows has it, and find the
+            // msiexec stand-in on PATH.
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", NewFolder());
             Registry.LocalMachine.CreateSubKey(Uninstall).Dispose();
+            PutOnPath(Path.Combine(RepoFolder, "stubs", "msiexec"));
         }
 
         public static readonly string RepoFolder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
@@ -50,6 +59,14 @@ namespace Pritatec.Setup.Core.Tests
         public static void PutOnPath(string folder)
         {
             Environment.SetEnvironmentVariable("PATH", folder + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+        }
+
+        /// <summary>
+        /// The steps for the choices made, built as the start builds them.
+        /// </summary>
+        public static List<IInstallStep> CreateSteps(IConfiguracoesDaInstalacao configuracoes, ObservableCollection<IInstallProcess> processos)
+        {
+            return new InstallStepFactory(configuracoes, new PritatecUtil(), new RegistroDoWindows(), processos, null).Create();
         }
 
         public static string NewFolder()

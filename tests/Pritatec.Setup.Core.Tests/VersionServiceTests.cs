@@ -1,6 +1,7 @@
 using Pritatec.Setup.Core.Domain.BancosDeDados;
 using Pritatec.Setup.Core.Services.Versoes;
 using Pritatec.Setup.Core.Utils;
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -64,6 +65,26 @@ namespace Pritatec.Setup.Core.Tests
             Assert.True(localDb.DownloadComErro);
             Assert.False(localDb.JaBaixado);
             Assert.False(localDb.Processando);
+        }
+
+        [Fact]
+        public void ArquivoDevOpsGivesTheUrlOfItsSettingsFile()
+        {
+            var arquivo = Path.Combine(Path.GetPathRoot(AppDomain.CurrentDomain.BaseDirectory), "Temp", "arquivo_devops.xml");
+            var anterior = File.Exists(arquivo) ? File.ReadAllText(arquivo) : null;
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(arquivo));
+                File.WriteAllText(arquivo, "<root><conexao apiAtualizacaoUrl=\"http://versoes.test/api/\" /></root>");
+                Assert.Equal("http://versoes.test/api/", new ArquivoDevOps().CarregarUrlApiControleDeVersao());
+
+                File.Delete(arquivo);
+                Assert.Null(new ArquivoDevOps().CarregarUrlApiControleDeVersao());
+            }
+            finally
+            {
+                if (anterior != null) File.WriteAllText(arquivo, anterior);
+            }
         }
     }
 }
