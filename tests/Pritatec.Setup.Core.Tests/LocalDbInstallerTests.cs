@@ -71,6 +71,21 @@ namespace Pritatec.Setup.Core.Tests
             Assert.Equal(mensagem, _processos.Single().ResultDescription);
         }
 
+        [Fact]
+        public void SqlServerStepRunsTheDownloadedSetupThenStopsAtTheSaPassword()
+        {
+            PritatecEnvironment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            new BancoDeDadosFactory(new VersionController()).CreateSqlServer();
+            var step = TestFiles.CreateSteps(new ConfiguracoesDaInstalacao { InstalarSqlServer = true }, _processos).Single();
+
+            // With no SQL Server here, the sa password change fails out of Execute.
+            Assert.ThrowsAny<Exception>(() => step.Execute(CancellationToken.None));
+
+            Assert.True(File.Exists(Path.Combine(PritatecEnvironment.OriginDirectory, "SQLServer2014Setup.exe")));
+            Assert.Equal("Instalando o SQL Server 2014...", _processos.Single().ResultDescription);
+            Assert.False(_processos.Single().HasError);
+        }
+
         private IInstallStep CreateStep()
         {
             new BancoDeDadosFactory(new VersionController()).CreateLocalDb();
