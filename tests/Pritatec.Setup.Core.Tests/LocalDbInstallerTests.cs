@@ -19,10 +19,7 @@ namespace Pritatec.Setup.Core.Tests
 
         public LocalDbInstallerTests(VersionServiceFixture service)
         {
-            PritatecEnvironment.UrlApiControleDeVersao = service.Server.ApiUrl;
-            PritatecEnvironment.OriginDirectory = TestFiles.NewFolder();
-            PritatecEnvironment.BitProcess = "x64";
-            PritatecEnvironment.LastVersion = null;
+            service.ResetEnvironment();
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using Pritatec.Setup.Core.Utils;
 using VersionService;
 using System;
 
@@ -15,6 +16,18 @@ namespace Pritatec.Setup.Core.Tests
         }
 
         public VersionServer Server { get; }
+
+        /// <summary>
+        /// Sets the environment as a start on x64 pointed at the stand-in, with a new origin folder
+        /// and no version asked for yet.
+        /// </summary>
+        public void ResetEnvironment()
+        {
+            PritatecEnvironment.UrlApiControleDeVersao = Server.ApiUrl;
+            PritatecEnvironment.OriginDirectory = TestFiles.NewFolder();
+            PritatecEnvironment.BitProcess = "x64";
+            PritatecEnvironment.LastVersion = null;
+        }
 
         public void Dispose()
         {

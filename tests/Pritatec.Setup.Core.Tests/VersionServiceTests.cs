@@ -17,10 +17,7 @@ namespace Pritatec.Setup.Core.Tests
         public VersionServiceTests(VersionServiceFixture service)
         {
             _service = service;
-            PritatecEnvironment.UrlApiControleDeVersao = service.Server.ApiUrl;
-            PritatecEnvironment.OriginDirectory = TestFiles.NewFolder();
-            PritatecEnvironment.BitProcess = "x64";
-            PritatecEnvironment.LastVersion = null;
+            service.ResetEnvironment();
         }
 
         [Fact]
