@@ -202,9 +202,11 @@ namespace Pritatec.Setup.Core.Domain
             _fileDownloader.Client.DownloadFileCompleted += DownloadFileCompleted;
 
             // An empty result leaves Processando true until DownloadFileCompleted resets it. A
-            // non-empty result resets the status here without waiting for that event.
+            // non-empty result means the download did not start: it is marked as failed and the
+            // status is reset here without waiting for that event.
             if (string.IsNullOrEmpty(_fileDownloader.StartDownload())) return;
 
+            DownloadComErro = true;
             StatusDoProcessamento = "Baixar";
             JaBaixado = !DownloadComErro;
             Processando = false;

@@ -79,9 +79,8 @@ namespace Pritatec.Setup.Core.Domain
             }
             set
             {
-                // Only MaisRecente is announced, so bindings to DescricaoDetalhada do not refresh
-                // when it changes.
-                SetField(ref _maisRecente, value, "MaisRecente");
+                // DescricaoDetalhada depends on MaisRecente, so a change announces both.
+                if (SetField(ref _maisRecente, value, "MaisRecente")) OnPropertyChanged("DescricaoDetalhada");
             }
         }
 

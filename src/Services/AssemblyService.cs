@@ -77,12 +77,15 @@ namespace Pritatec.Setup.Core.Services
                     }
                     catch (SevenZipArchiveException)
                     {
+                        fs.Dispose();
+                        File.Delete(destinationPath);
                         return null;
                     }
                 }
 
-                if (!File.Exists(destinationPath))
+                if (!File.Exists(destinationPath) || new FileInfo(destinationPath).Length == 0)
                 {
+                    File.Delete(destinationPath);
                     return null;
                 }
 

@@ -99,6 +99,7 @@ namespace Pritatec.Setup.Core.Services
                 try
                 {
                     stream = new FileStream(filePath, FileMode.Open, FileAccess.Write, FileShare.Delete);
+                    stream.Dispose();
 
                     return true;
                 }

@@ -16,28 +16,25 @@ namespace Pritatec.Setup.Core.Tests
         private readonly string _instalacao = TestFiles.NewFolder();
 
         [Fact]
-        public void LojaWithAPackageThatFailsItsCheckRegistersTheInstalledExe()
+        public void AppsWithAPackageThatFailsItsCheckEndInErrorAndRegisterNothing()
         {
             TestFiles.WriteAssembly(Path.Combine(_instalacao, "Pritatec.Loja", "Pritatec.exe"), new Version(5, 6, 7, 8));
-            var hotfix = Path.Combine(_instalacao, "Pritatec.Updater", "HotfixLoja", "Convidado");
-            Directory.CreateDirectory(hotfix);
-            File.WriteAllText(Path.Combine(hotfix, "configuracoes.xml"), "<configuracoes />");
-            File.WriteAllText(Path.Combine(hotfix, "configuracoes.uni"), "hotfix");
-            var pacote = Path.Combine(TestFiles.NewFolder(), "loja.7z");
+            var pacote = Path.Combine(TestFiles.NewFolder(), "pacote.7z");
             File.WriteAllText(pacote, "não é um 7z");
+            var versao = new VersaoInstalacao(new Version(5, 6, 7, 8), pacote);
 
-            var configuracoes = new ConfiguracoesDaInstalacao { DiretorioDeInstalacao = _instalacao, VersaoDeInstalacaoDoLoja = new VersaoInstalacao(new Version(5, 6, 7, 8), pacote) };
-            TestFiles.CreateSteps(configuracoes, _processos).Single().Execute(CancellationToken.None);
-
-            Assert.True(_processos.Single().Finished, _processos.Single().ResultDescription);
-            Assert.False(_processos.Single().HasError);
-            using (var key = Registry.LocalMachine.OpenSubKey(TestFiles.Uninstall + @"\{EAB52E12-1568-469C-A286-D074475ACD26}"))
+            var configuracoes = new ConfiguracoesDaInstalacao { DiretorioDeInstalacao = _instalacao, VersaoDeInstalacaoDoCaixa = versao, VersaoDeInstalacaoDoLoja = versao, VersaoDeInstalacaoDoMultiSat = versao };
+            foreach (var step in TestFiles.CreateSteps(configuracoes, _processos))
             {
-                Assert.Equal("Pritatec Loja", key.GetValue("DisplayName"));
-                Assert.Equal("5.6.7.8", key.GetValue("DisplayVersion"));
+                step.Execute(CancellationToken.None);
             }
-            Assert.Empty(Directory.GetFiles(hotfix));
-            Assert.True(Directory.Exists(Path.Combine(_instalacao, "Database")));
+
+            Assert.Equal(new[] { "Caixa", "Loja", "MultiSat" }.Select(x => $"O instalador do Pritatec {x} está corrompido."), _processos.Select(x => x.ResultDescription));
+            Assert.All(_processos, x => Assert.True(x.HasError));
+            using (var key = Registry.LocalMachine.OpenSubKey(TestFiles.Uninstall))
+            {
+                Assert.Empty(key.GetSubKeyNames().Intersect(new[] { "{AFC6E936-89D0-457C-8575-25BD3E4AE208}", "{EAB52E12-1568-469C-A286-D074475ACD26}", "{E6CA4DCE-21CD-44D6-B48D-E67D23E27F20}" }));
+            }
         }
 
         [Fact]

@@ -17,6 +17,10 @@ namespace Pritatec.Setup.Core.Tests
             File.WriteAllText(Path.Combine(source, "leiame.txt"), "sem executável");
             var package = TestFiles.Write7z(Path.Combine(store, "loja.7z"), source, "Pritatec.Loja");
             TestFiles.Write7z(Path.Combine(store, "outro.7z"), source, "leiame.txt");
+            var vazio = TestFiles.NewFolder();
+            Directory.CreateDirectory(Path.Combine(vazio, "Pritatec.Loja"));
+            File.WriteAllBytes(Path.Combine(vazio, "Pritatec.Loja", "Pritatec.exe"), new byte[0]);
+            TestFiles.Write7z(Path.Combine(store, "vazio.7z"), vazio, "Pritatec.Loja");
 
             var versions = new AssemblyService(new AppConfig()).GetVersions(store, "Pritatec.Loja", "Pritatec.exe");
 

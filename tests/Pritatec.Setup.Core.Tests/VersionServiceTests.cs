@@ -52,7 +52,7 @@ namespace Pritatec.Setup.Core.Tests
         }
 
         [Fact]
-        public void DownloadOfATagTheServiceDoesNotListEndsInError()
+        public void DownloadThatCannotStartEndsInError()
         {
             PritatecEnvironment.BitProcess = "arm64";
             var localDb = new BancoDeDadosFactory(new VersionController()).CreateLocalDb();
@@ -62,6 +62,18 @@ namespace Pritatec.Setup.Core.Tests
             Assert.True(localDb.DownloadComErro);
             Assert.False(localDb.JaBaixado);
             Assert.False(localDb.Processando);
+
+            // A folder that can't take the file: the download never counts as done.
+            PritatecEnvironment.BitProcess = "x64";
+            PritatecEnvironment.OriginDirectory = Path.Combine(TestFiles.NewFolder(), "ausente");
+            localDb = new BancoDeDadosFactory(new VersionController()).CreateLocalDb();
+            var baixado = false;
+            localDb.PropertyChanged += (sender, e) => baixado |= localDb.JaBaixado;
+
+            localDb.ExecutarDownloadDoInstalador();
+
+            Assert.True(localDb.DownloadComErro);
+            Assert.False(baixado);
         }
 
         [Fact]

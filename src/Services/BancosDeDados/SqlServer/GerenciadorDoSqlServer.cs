@@ -58,8 +58,9 @@ namespace Pritatec.Setup.Core.Services.BancosDeDados.SqlServer
         private bool GetRegistryInformation(Func<IEnumerable<string>, bool> action)
         {
             using (var registryKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+            using (var sqlServer = registryKey.OpenSubKey(@"SOFTWARE\MICROSOFT\Microsoft SQL Server"))
             {
-                if (registryKey.OpenSubKey(@"SOFTWARE\MICROSOFT\Microsoft SQL Server") != null)
+                if (sqlServer != null)
                 {
                     using (var services = registryKey.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\"))
                     {

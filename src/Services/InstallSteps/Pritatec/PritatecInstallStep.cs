@@ -153,15 +153,16 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec
         }
 
         /// <summary>
-        /// Kills only the first process found for each name; further instances of the same program
-        /// keep running.
+        /// Kills every running instance of each name.
         /// </summary>
         protected void StopRunningProcesses()
         {
             foreach (var process in _processes)
             {
-                var pritatecProcess = Process.GetProcessesByName(process).FirstOrDefault();
-                pritatecProcess?.Kill();
+                foreach (var pritatecProcess in Process.GetProcessesByName(process))
+                {
+                    pritatecProcess.Kill();
+                }
             }
         }
 

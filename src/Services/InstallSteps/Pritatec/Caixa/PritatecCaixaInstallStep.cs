@@ -101,8 +101,8 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Caixa
 
             using (var szc = new SevenZipExtractor(_configuracoesDaInstalacao.VersaoDeInstalacaoDoCaixa.CaminhoDoArquivo))
             {
-                // If the archive fails Check, nothing is extracted or copied. Unless cancelled,
-                // the method still returns true.
+                // If the archive fails Check, nothing is extracted or copied and the step ends
+                // in error.
                 if (szc.Check())
                 {
                     var tempPath = Path.Combine(Path.GetTempPath(), $"Versao_{_configuracoesDaInstalacao.VersaoDeInstalacaoDoCaixa.Versao}");
@@ -126,6 +126,12 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Caixa
                     Copy(tempPath, _configuracoesDaInstalacao.DiretorioDeInstalacao);
 
                     CreateShortcut("Pritatec Caixa", Path.Combine(_configuracoesDaInstalacao.DiretorioDeInstalacao, "Pritatec.Pdv"), "PritatecPdv.exe");
+                }
+                else
+                {
+                    _domain.Error("O instalador do Pritatec Caixa está corrompido.");
+
+                    return false;
                 }
             }
 

@@ -566,8 +566,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Legado
         }
 
         /// <summary>
-        /// Only the first process with each name is killed. Further instances with the same name
-        /// keep running.
+        /// Every running instance of each name is killed.
         /// </summary>
         private bool FinalizarTodosOsProcessosDoPritatecLegado(System.Threading.CancellationToken cancellationToken)
         {
@@ -592,7 +591,10 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Legado
                     return false;
                 }
 
-                Process.GetProcessesByName(processo)?.FirstOrDefault()?.Kill();
+                foreach (var instancia in Process.GetProcessesByName(processo))
+                {
+                    instancia.Kill();
+                }
             }
 
             _installProcess.Information("Todos os processos do Pritatec foram finalizados.");
@@ -848,7 +850,10 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Legado
                 {
                     Log(nameof(TentarConexoesComOsBancosDeDados), ex);
 
-                    System.Threading.Tasks.Task.Delay(2000, cancellationToken).Wait();
+                    if (cancellationToken.WaitHandle.WaitOne(2000))
+                    {
+                        return false;
+                    }
                 }
             }
 
@@ -859,7 +864,8 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Legado
 
         /// <summary>
         /// The using block disposes the connection that was passed in, so each call needs a new
-        /// connection. Any exception is logged and then treated as the database not existing.
+        /// connection. Any exception is logged and reported as an error, since the database may
+        /// still exist.
         /// </summary>
         private bool ValidarSeBancoExiste(string banco, string tipoDeBanco, SqlConnection conn)
         {
@@ -898,6 +904,9 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Legado
             catch (Exception ex)
             {
                 Log(nameof(ValidarSeBancoExisteNoSqlServer), ex);
+
+                _installProcess.Error($"Não foi possível identificar se o banco de dados \"{banco}\" existe.");
+                return false;
             }
 
             if (!_bancosDeDadosOpcionais.Contains(banco))

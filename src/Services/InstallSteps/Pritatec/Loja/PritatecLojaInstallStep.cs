@@ -75,8 +75,8 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Loja
             SevenZipBase.SetLibraryPath(fullPath);
             using (SevenZipExtractor extractor = new SevenZipExtractor(_configuracoesDaInstalacao.VersaoDeInstalacaoDoLoja.CaminhoDoArquivo))
             {
-                // If the archive fails the check nothing is extracted or copied, yet the step
-                // still returns true unless cancelled, so fonts and registration go ahead.
+                // If the archive fails the check nothing is extracted or copied, and the step
+                // ends in error before fonts and registration.
                 if (extractor.Check())
                 {
                     string targetDirectory = Path.Combine(Path.GetTempPath(), $@"Versao_{_configuracoesDaInstalacao.VersaoDeInstalacaoDoLoja.Versao}");
@@ -94,6 +94,11 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Loja
                     // there.
                     if (_configuracoesDaInstalacao.PontoAdicional) RemoverArquivosNaoUtilizadosNoPontoAdicional();
                     CreateShortcut("Pritatec Loja", Path.Combine(_configuracoesDaInstalacao.DiretorioDeInstalacao, "Pritatec.Loja"), "Pritatec.exe");
+                }
+                else
+                {
+                    _domain.Error("O instalador do Pritatec Loja está corrompido.");
+                    return false;
                 }
             }
             return !_cancellationToken.IsCancellationRequested;
@@ -134,7 +139,8 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Loja
                 // The key is opened with write access, so without rights to write under
                 // LocalMachine the open throws and the catch reports Caixa as not installed.
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(PritatecEnvironment.UsedRegistryKey, true))
-                    return key?.OpenSubKey("{AFC6E936-89D0-457C-8575-25BD3E4AE208}", true) != null;
+                using (RegistryKey caixa = key?.OpenSubKey("{AFC6E936-89D0-457C-8575-25BD3E4AE208}", true))
+                    return caixa != null;
             }
             catch
             {

@@ -100,6 +100,11 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.MultiSat
                     Copy(tempPath, _configuracoesDaInstalacao.DiretorioDeInstalacao);
                     CreateShortcut("Pritatec MultiSat", Path.Combine(_configuracoesDaInstalacao.DiretorioDeInstalacao, "Pritatec.MultiSat"), "PritatecMultiSat.exe");
                 }
+                else
+                {
+                    _domain.Error("O instalador do Pritatec MultiSat está corrompido.");
+                    return false;
+                }
             }
 
             // Returns false when cancelled, so Execute stops before fonts and registration.
