@@ -247,9 +247,9 @@ namespace Pritatec.Setup.Core.Domain
             if (PritatecEnvironment.LastVersion != null)
                 return true;
 
-            VersionController downloadServices = new VersionController();
+            VersionController versionController = new VersionController();
 
-            IApiResponse<Versao> lastVersionResponse = downloadServices.GetLastVersion();
+            IApiResponse<Versao> lastVersionResponse = versionController.GetLastVersion();
             // Stored only when the service answered; any non-null value stored here makes later
             // calls skip the query.
             PritatecEnvironment.LastVersion = lastVersionResponse.HasError ? null : lastVersionResponse.DeserializeResponse();

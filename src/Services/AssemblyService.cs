@@ -35,9 +35,9 @@ namespace Pritatec.Setup.Core.Services
                 return installVersions;
             }
 
-            var lojaFolder = new DirectoryInfo(folder);
+            var appFolder = new DirectoryInfo(folder);
 
-            foreach (FileInfo fileInfo in lojaFolder.GetFiles("*.7z"))
+            foreach (FileInfo fileInfo in appFolder.GetFiles("*.7z"))
             {
                 var md5 = GetMd5(fileInfo);
                 if (hashVersions.ContainsKey(md5))

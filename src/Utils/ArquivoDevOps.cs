@@ -13,14 +13,14 @@ namespace Pritatec.Setup.Core.Utils
         {
             try
             {
-                string FilePath = Path.GetPathRoot(AppDomain.CurrentDomain.BaseDirectory) + @"Temp\arquivo_devops.xml";
-                if (!File.Exists(FilePath))
+                string filePath = Path.GetPathRoot(AppDomain.CurrentDomain.BaseDirectory) + @"Temp\arquivo_devops.xml";
+                if (!File.Exists(filePath))
                 {
                     return null;
                 }
 
                 XmlDocument xmlDoc = new XmlDocument();
-                xmlDoc.Load(FilePath);
+                xmlDoc.Load(filePath);
                 return xmlDoc.GetElementsByTagName("conexao")[0]?.Attributes["apiAtualizacaoUrl"]?.Value;
             }
             catch

@@ -109,16 +109,16 @@ namespace Pritatec.Setup.Core.Services.RegistrosDoWindows
 
         private Guid? GetGuidByDisplayName(string displayName)
         {
-            Guid pritatecCaixaGuid;
+            Guid guid;
             var key = this.GetRegistryByDisplayName(displayName, x =>
             {
                 string name = x.Name;
                 int lastSeparator = name.LastIndexOf('\\');
                 return name.Substring(lastSeparator + 1).Replace("{", "").Replace("}", "");
             });
-            if (Guid.TryParse(key, out pritatecCaixaGuid))
+            if (Guid.TryParse(key, out guid))
             {
-                return pritatecCaixaGuid;
+                return guid;
             }
 
             return null;

@@ -19,13 +19,13 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.LocalDb
         private CancellationToken _cancellationToken;
         private readonly IInstallProcess _domain;
         private IBancoDeDados _localDb;
-        private readonly string _localDbDirectory;
+        private readonly string _localDbInstallerPath;
         private Process _localDbInstallProcess;
 
-        public LocalDbInstaller(IInstallProcess domain, string localDbDirectory)
+        public LocalDbInstaller(IInstallProcess domain, string localDbInstallerPath)
         {
             _domain = domain;
-            _localDbDirectory = localDbDirectory;
+            _localDbInstallerPath = localDbInstallerPath;
         }
 
         /// <summary>
@@ -157,7 +157,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.LocalDb
             _localDbInstallProcess.StartInfo.FileName = "msiexec.exe";
             // /qn runs with no UI, ALLUSERS=1 installs per machine, and the license property is
             // required for an unattended LocalDB install; the path is quoted for spaces.
-            _localDbInstallProcess.StartInfo.Arguments = $@" /qn /i ""{_localDbDirectory}"" ALLUSERS=1 IACCEPTSQLLOCALDBLICENSETERMS=YES";
+            _localDbInstallProcess.StartInfo.Arguments = $@" /qn /i ""{_localDbInstallerPath}"" ALLUSERS=1 IACCEPTSQLLOCALDBLICENSETERMS=YES";
             _localDbInstallProcess.Start();
 
             // msiexec keeps running after this return unless Kill is called.
@@ -202,12 +202,12 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.LocalDb
         /// </summary>
         private bool VerifyInstallConditions()
         {
-            if (!File.Exists(_localDbDirectory))
+            if (!File.Exists(_localDbInstallerPath))
             {
                 DownloadDoLocalDb();
             }
 
-            if (!File.Exists(_localDbDirectory))
+            if (!File.Exists(_localDbInstallerPath))
             {
                 _domain.Error("Não foi possível localizar o instalador do LocalDB.");
                 return false;

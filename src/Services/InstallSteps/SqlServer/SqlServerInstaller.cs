@@ -24,13 +24,13 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.SqlServer
         private CancellationToken _cancellationToken;
         private readonly IInstallProcess _domain;
         private IBancoDeDados _sqlServer;
-        private readonly string _sqlServerDirectory;
+        private readonly string _sqlServerInstallerPath;
         private Process _sqlServerInstallProcess;
 
-        public SqlServerInstaller(IInstallProcess domain, string sqlServerDirectory)
+        public SqlServerInstaller(IInstallProcess domain, string sqlServerInstallerPath)
         {
             _domain = domain;
-            _sqlServerDirectory = sqlServerDirectory;
+            _sqlServerInstallerPath = sqlServerInstallerPath;
         }
 
         /// <summary>
@@ -179,7 +179,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.SqlServer
             // skipped so a pending restart does not block setup up front, though setup can still
             // report one through the exit codes below.
             var arguments = $@"/hideconsole /SkipRules=RebootRequiredCheck /ConfigurationFile=""{pathConfigurationFile}""";
-            _sqlServerInstallProcess = Process.Start(_sqlServerDirectory, arguments);
+            _sqlServerInstallProcess = Process.Start(_sqlServerInstallerPath, arguments);
 
             // The process is already started here; returning leaves it running until Kill is
             // called.
@@ -267,12 +267,12 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.SqlServer
         /// </summary>
         private bool VerifyInstallConditions()
         {
-            if (!File.Exists(_sqlServerDirectory))
+            if (!File.Exists(_sqlServerInstallerPath))
             {
                 DownloadDoSqlServer();
             }
 
-            if (!File.Exists(_sqlServerDirectory))
+            if (!File.Exists(_sqlServerInstallerPath))
             {
                 _domain.Error("O instalador do SQL Server 2014 não foi encontrado.");
                 return false;

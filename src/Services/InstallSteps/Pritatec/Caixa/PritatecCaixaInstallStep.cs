@@ -99,11 +99,11 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Caixa
             // cannot load its native DLL.
             SevenZipCompressor.SetLibraryPath(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "7za.dll"));
 
-            using (var szc = new SevenZipExtractor(_configuracoesDaInstalacao.VersaoDeInstalacaoDoCaixa.CaminhoDoArquivo))
+            using (var extractor = new SevenZipExtractor(_configuracoesDaInstalacao.VersaoDeInstalacaoDoCaixa.CaminhoDoArquivo))
             {
                 // If the archive fails Check, nothing is extracted or copied and the step ends
                 // in error.
-                if (szc.Check())
+                if (extractor.Check())
                 {
                     var tempPath = Path.Combine(Path.GetTempPath(), $"Versao_{_configuracoesDaInstalacao.VersaoDeInstalacaoDoCaixa.Versao}");
 
@@ -116,7 +116,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Caixa
 
                     Directory.CreateDirectory(tempPath);
 
-                    szc.ExtractArchive(tempPath);
+                    extractor.ExtractArchive(tempPath);
 
                     if (_cancellationToken.IsCancellationRequested)
                     {

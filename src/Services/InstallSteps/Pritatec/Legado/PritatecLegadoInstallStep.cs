@@ -55,7 +55,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Legado
         /// This holds only the MsiExec process started by DesinstalarCasoExista, so Kill can end
         /// it. It is null until a product GUID is found.
         /// </summary>
-        private Process _desinstaladorDoCaixa;
+        private Process _desinstalador;
         private bool _continue = true;
         private StreamWriter _sw;
         #endregion
@@ -163,9 +163,9 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Legado
         /// </summary>
         public void Kill()
         {
-            if (_desinstaladorDoCaixa != null && !_desinstaladorDoCaixa.HasExited)
+            if (_desinstalador != null && !_desinstalador.HasExited)
             {
-                _desinstaladorDoCaixa.Kill();
+                _desinstalador.Kill();
             }
         }
         #endregion
@@ -361,12 +361,12 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Legado
                 return true;
             }
 
-            _desinstaladorDoCaixa = new Process();
-            _desinstaladorDoCaixa.StartInfo.FileName = "MsiExec.exe ";
-            _desinstaladorDoCaixa.StartInfo.Arguments = string.Format("/uninstall {{{0}}} /quiet /norestart", guid);
-            _desinstaladorDoCaixa.Start();
+            _desinstalador = new Process();
+            _desinstalador.StartInfo.FileName = "MsiExec.exe ";
+            _desinstalador.StartInfo.Arguments = string.Format("/uninstall {{{0}}} /quiet /norestart", guid);
+            _desinstalador.Start();
             _installProcess.Information($"Desinstalando o \"{nome}\"", "Isto pode demorar um pouco...");
-            _desinstaladorDoCaixa.WaitForExit();
+            _desinstalador.WaitForExit();
             _installProcess.Information($"O \"{nome}\" foi desinstalado");
 
             return true;
@@ -540,7 +540,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Legado
             {
                 // The statement switches to master first, because SQL Server cannot drop the
                 // database the connection is currently using.
-                var scriptDeRestore = $"USE [master]; DROP DATABASE [{banco}];";
+                var scriptDeDrop = $"USE [master]; DROP DATABASE [{banco}];";
 
                 _installProcess.Information($"Removendo o banco de dados \"{banco}\"");
 
@@ -548,7 +548,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Legado
                 {
                     conn.Open();
 
-                    var cmd = new SqlCommand(scriptDeRestore.ToString(), conn);
+                    var cmd = new SqlCommand(scriptDeDrop.ToString(), conn);
 
                     cmd.ExecuteNonQuery();
                 }
@@ -666,7 +666,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Legado
                     File.Delete(caminhoDoBackup);
                 }
 
-                var scriptDeRestore = $"USE [{banco}]; BACKUP DATABASE [{banco}] TO DISK = @caminhoDoBackup;";
+                var scriptDeBackup = $"USE [{banco}]; BACKUP DATABASE [{banco}] TO DISK = @caminhoDoBackup;";
 
                 _installProcess.Information($"Realizando backup do banco de dados \"{banco}\"", "Isto pode demorar alguns segundos...");
 
@@ -676,7 +676,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Legado
 
                     // The timeout is 300 seconds, since the default of 30 seconds may be too short
                     // for a full backup.
-                    var cmd = new SqlCommand(scriptDeRestore.ToString(), conn)
+                    var cmd = new SqlCommand(scriptDeBackup.ToString(), conn)
                     {
                         CommandTimeout = 300
                     };
@@ -956,12 +956,12 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Legado
                 END AS [version]
             ", conn);
 
-                if (!bool.TryParse(cmd.ExecuteScalar().ToString(), out bool isVersaoInvalida))
+                if (!bool.TryParse(cmd.ExecuteScalar().ToString(), out bool isVersaoValida))
                 {
                     return false;
                 }
 
-                if (!isVersaoInvalida)
+                if (!isVersaoValida)
                 {
                     _installProcess.Error("A versão do SQL Server não é compatível para inativação. Contate o suporte");
                     return false;

@@ -64,8 +64,8 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Loja
         {
             string hotfixConfigurations = _configuracoesDaInstalacao.DiretorioDeInstalacao + @"\Pritatec.Updater\HotfixLoja\Convidado\configuracoes.xml";
             if (File.Exists(hotfixConfigurations)) File.Delete(hotfixConfigurations);
-            string hotfixConfigurationsCaixa = _configuracoesDaInstalacao.DiretorioDeInstalacao + @"\Pritatec.Updater\HotfixLoja\Convidado\configuracoes.uni";
-            if (File.Exists(hotfixConfigurationsCaixa)) File.Delete(hotfixConfigurationsCaixa);
+            string hotfixConfigurationsUni = _configuracoesDaInstalacao.DiretorioDeInstalacao + @"\Pritatec.Updater\HotfixLoja\Convidado\configuracoes.uni";
+            if (File.Exists(hotfixConfigurationsUni)) File.Delete(hotfixConfigurationsUni);
         }
 
         private bool ExecuteInstallProcess()
@@ -114,11 +114,11 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Loja
             // registered; otherwise the whole updater folder goes.
             if (_configuracoesDaInstalacao.VersaoDeInstalacaoDoCaixaSelecionada || VerifyIfPritatecCaixaIsAlreadyInstalled())
             {
-                var tablesToBeKept = new string[] { "PritatecPdv.bak", "Unife.bak" };
+                var backupsToBeKept = new string[] { "PritatecPdv.bak", "Unife.bak" };
                 var di = new DirectoryInfo(Path.Combine(pritatecUpdater, "Database"));
                 foreach (FileInfo fileInfo in di.GetFiles())
                 {
-                    if (!tablesToBeKept.Contains(fileInfo.Name)) File.Delete(fileInfo.FullName);
+                    if (!backupsToBeKept.Contains(fileInfo.Name)) File.Delete(fileInfo.FullName);
                 }
             }
             else DeleteDirectory(pritatecUpdater);
