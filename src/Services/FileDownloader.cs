@@ -11,16 +11,16 @@ namespace Pritatec.Setup.Core.Services
         private string _downloadedFilePath;
         private string _downloadLink;
 
-        public FileDownloader(string donwloadLink, string downloadedFilePath)
+        public FileDownloader(string downloadLink, string downloadedFilePath)
         {
-            this._downloadLink = donwloadLink;
+            this._downloadLink = downloadLink;
             this._downloadedFilePath = downloadedFilePath;
             this._client = new WebClient();
         }
 
-        public FileDownloader(string donwloadLink, string fileName, string fileFormat, string version, string pathToSaveFile)
+        public FileDownloader(string downloadLink, string fileName, string fileFormat, string version, string pathToSaveFile)
         {
-            this._downloadLink = donwloadLink;
+            this._downloadLink = downloadLink;
             this._downloadedFilePath = pathToSaveFile + "\\" + fileName + "_" + version + "." + fileFormat;
             this._client = new WebClient();
         }

@@ -25,7 +25,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Factory
     {
         private readonly IConfiguracoesDaInstalacao _configuracoesDaInstalacao;
         private readonly IPritatecUtil _pritatecUtil;
-        private readonly PropertyChangedEventHandler _installProccessPropertyChanged;
+        private readonly PropertyChangedEventHandler _installProcessPropertyChanged;
         private readonly ObservableCollection<IInstallProcess> _installProcesses;
         private readonly IRegistroDoWindows _registroDoWindows;
 
@@ -33,10 +33,10 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Factory
                                   IPritatecUtil pritatecUtil,
                                   IRegistroDoWindows registroDoWindows,
                                   ObservableCollection<IInstallProcess> installProcesses,
-                                  PropertyChangedEventHandler installProccessPropertyChanged)
+                                  PropertyChangedEventHandler installProcessPropertyChanged)
         {
             _configuracoesDaInstalacao = configuracoesDaInstalacao;
-            _installProccessPropertyChanged = installProccessPropertyChanged;
+            _installProcessPropertyChanged = installProcessPropertyChanged;
             _installProcesses = installProcesses;
             _pritatecUtil = pritatecUtil;
             _registroDoWindows = registroDoWindows;
@@ -51,7 +51,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Factory
             return
             new List<IInstallStep>()
                 .AddIfNotNull(CreateLocalDb())
-                .AddIfNotNull(CreatSqlServer())
+                .AddIfNotNull(CreateSqlServer())
                 .AddIfNotNull(CreatePritatecLegado())
                 .AddIfNotNull(CreatePritatecCaixa())
                 .AddIfNotNull(CreatePritatecLoja())
@@ -65,12 +65,12 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Factory
                 return null;
             }
 
-            InstallProcess installProccess = new InstallProcess("Pritatec Caixa");
-            installProccess.PropertyChanged += _installProccessPropertyChanged;
+            InstallProcess installProcess = new InstallProcess("Pritatec Caixa");
+            installProcess.PropertyChanged += _installProcessPropertyChanged;
             // Added to the shared collection at creation time, so progress entries appear in the
             // same order as the steps run.
-            _installProcesses.Add(installProccess);
-            return new PritatecCaixaInstallStep(installProccess, _configuracoesDaInstalacao, _pritatecUtil);
+            _installProcesses.Add(installProcess);
+            return new PritatecCaixaInstallStep(installProcess, _configuracoesDaInstalacao, _pritatecUtil);
         }
 
         private IInstallStep CreatePritatecLegado()
@@ -82,10 +82,10 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Factory
                 return null;
             }
 
-            InstallProcess installProccess = new InstallProcess("Pritatec Windows");
-            installProccess.PropertyChanged += _installProccessPropertyChanged;
-            _installProcesses.Add(installProccess);
-            return new PritatecLegadoInstallStep(installProccess, _configuracoesDaInstalacao, _pritatecUtil, _registroDoWindows);
+            InstallProcess installProcess = new InstallProcess("Pritatec Windows");
+            installProcess.PropertyChanged += _installProcessPropertyChanged;
+            _installProcesses.Add(installProcess);
+            return new PritatecLegadoInstallStep(installProcess, _configuracoesDaInstalacao, _pritatecUtil, _registroDoWindows);
         }
 
         private IInstallStep CreatePritatecLoja()
@@ -95,10 +95,10 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Factory
                 return null;
             }
 
-            InstallProcess installProccess = new InstallProcess("Pritatec Loja");
-            installProccess.PropertyChanged += _installProccessPropertyChanged;
-            _installProcesses.Add(installProccess);
-            return new PritatecLojaInstallStep(installProccess, _configuracoesDaInstalacao, _pritatecUtil);
+            InstallProcess installProcess = new InstallProcess("Pritatec Loja");
+            installProcess.PropertyChanged += _installProcessPropertyChanged;
+            _installProcesses.Add(installProcess);
+            return new PritatecLojaInstallStep(installProcess, _configuracoesDaInstalacao, _pritatecUtil);
         }
 
         private IInstallStep CreatePritatecMultiSat()
@@ -108,10 +108,10 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Factory
                 return null;
             }
 
-            InstallProcess installProccess = new InstallProcess("Pritatec MultiSat");
-            installProccess.PropertyChanged += _installProccessPropertyChanged;
-            _installProcesses.Add(installProccess);
-            return new PritatecMultiSatInstallStep(installProccess, _configuracoesDaInstalacao, _pritatecUtil);
+            InstallProcess installProcess = new InstallProcess("Pritatec MultiSat");
+            installProcess.PropertyChanged += _installProcessPropertyChanged;
+            _installProcesses.Add(installProcess);
+            return new PritatecMultiSatInstallStep(installProcess, _configuracoesDaInstalacao, _pritatecUtil);
         }
 
         private IInstallStep CreateLocalDb()
@@ -121,29 +121,29 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Factory
                 return null;
             }
 
-            InstallProcess installProccess = new InstallProcess("Local DB");
-            installProccess.PropertyChanged += _installProccessPropertyChanged;
-            _installProcesses.Add(installProccess);
+            InstallProcess installProcess = new InstallProcess("Local DB");
+            installProcess.PropertyChanged += _installProcessPropertyChanged;
+            _installProcesses.Add(installProcess);
 
             // The installer path is fixed from the origin directory; LocalDbInstaller downloads to
             // it when the file is absent.
             var localDbInstallerExecutable = Path.Combine(PritatecEnvironment.OriginDirectory, PritatecEnvironment.LocalDbInstallerExecutable);
-            return new LocalDbInstaller(installProccess, localDbInstallerExecutable);
+            return new LocalDbInstaller(installProcess, localDbInstallerExecutable);
         }
 
-        private IInstallStep CreatSqlServer()
+        private IInstallStep CreateSqlServer()
         {
             if (!_configuracoesDaInstalacao.InstalarSqlServer)
             {
                 return null;
             }
 
-            InstallProcess installProccess = new InstallProcess("Sql Server");
-            installProccess.PropertyChanged += _installProccessPropertyChanged;
-            _installProcesses.Add(installProccess);
+            InstallProcess installProcess = new InstallProcess("Sql Server");
+            installProcess.PropertyChanged += _installProcessPropertyChanged;
+            _installProcesses.Add(installProcess);
 
             var sqlServerInstallerExecutable = Path.Combine(PritatecEnvironment.OriginDirectory, PritatecEnvironment.SqlServerInstallerExecutable);
-            return new SqlServerInstaller(installProccess, sqlServerInstallerExecutable);
+            return new SqlServerInstaller(installProcess, sqlServerInstallerExecutable);
         }
     }
 }
