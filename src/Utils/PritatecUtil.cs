@@ -9,7 +9,7 @@ namespace Pritatec.Setup.Core.Utils
         private string[] _registryKeys;
         public PritatecUtil()
         {
-            _registryKeys = new string[2]
+            _registryKeys = new string[]
             {
                 @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall",
                 @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall"

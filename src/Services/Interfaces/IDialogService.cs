@@ -1,5 +1,4 @@
 using Pritatec.Setup.Core.Domain.Interfaces;
-using System;
 using System.Windows;
 
 namespace Pritatec.Setup.Core.Services.Interfaces
@@ -14,7 +13,7 @@ namespace Pritatec.Setup.Core.Services.Interfaces
         /// <summary>
         /// Null if the dialog closed without a result.
         /// </summary>
-        Nullable<Boolean> ShowFolderBrowserDialog(IFolderBrowserDialogSettings settings);
+        bool? ShowFolderBrowserDialog(IFolderBrowserDialogSettings settings);
 
         /// <summary>
         /// The default values match a plain OK box with no icon.

@@ -12,12 +12,12 @@ namespace Pritatec.Setup.Core.Services.RegistrosDoWindows
         /// <summary>
         /// Null when no legacy install is found.
         /// </summary>
-        Nullable<Guid> GetPritatecCaixaLegadoGuid();
+        Guid? GetPritatecCaixaLegadoGuid();
 
         string GetPritatecCaixaLegadoInstallLocation();
 
         string GetPritatecLegadoInstallLocation();
 
-        Nullable<Guid> GetPritatecWindowsLegadoGuid();
+        Guid? GetPritatecWindowsLegadoGuid();
     }
 }

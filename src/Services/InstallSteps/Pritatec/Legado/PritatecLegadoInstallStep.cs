@@ -548,7 +548,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Legado
                 {
                     conn.Open();
 
-                    var cmd = new SqlCommand(scriptDeDrop.ToString(), conn);
+                    var cmd = new SqlCommand(scriptDeDrop, conn);
 
                     cmd.ExecuteNonQuery();
                 }
@@ -676,7 +676,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Legado
 
                     // The timeout is 300 seconds, since the default of 30 seconds may be too short
                     // for a full backup.
-                    var cmd = new SqlCommand(scriptDeBackup.ToString(), conn)
+                    var cmd = new SqlCommand(scriptDeBackup, conn)
                     {
                         CommandTimeout = 300
                     };
@@ -727,7 +727,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Legado
                 {
                     conn.Open();
 
-                    var cmd = new SqlCommand(scriptDeRestore.ToString(), conn)
+                    var cmd = new SqlCommand(scriptDeRestore, conn)
                     {
                         CommandTimeout = 300
                     };
