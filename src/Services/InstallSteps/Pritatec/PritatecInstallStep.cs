@@ -101,7 +101,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec
         /// </summary>
         protected bool InstallFonts() //Objeto para Instalar Fontes
         {
-            var fontsDirectory = Path.Combine(_configuracoesDaInstalacao.DiretorioDeInstalacao, "Fontes");
+            var fontsDirectory = Path.Combine(_configuracoesDaInstalacao.DiretorioDeInstalacao, Constants.FontsFileName);
 
             if (!Directory.Exists(fontsDirectory))
             {
@@ -193,7 +193,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec
             var assembly = Assembly.LoadFile(path);
             // The uninstaller is expected in a sibling Pritatec.Uninstaller folder of the
             // program's folder, and receives the guid as its argument.
-            var uninstallerFileName = Path.Combine(Directory.GetParent(Path.GetDirectoryName(path))?.FullName, "Pritatec.Uninstaller", "Pritatec.Uninstaller.exe");
+            var uninstallerFileName = Path.Combine(Directory.GetParent(Path.GetDirectoryName(path))?.FullName, Constants.PritatecUninstaller, "Pritatec.Uninstaller.exe");
             var iconPath = "\"" + assembly.CodeBase.Substring(8).Replace("/", @"\\") + "\"";
             var version = assembly.GetName()?.Version?.ToString();
 

@@ -1,5 +1,6 @@
 using Pritatec.Setup.Core.Domain.Interfaces;
 using Pritatec.Setup.Core.Extensions;
+using Pritatec.Setup.Core.Utils;
 using Pritatec.Setup.Core.Utils.Interfaces;
 using SevenZip;
 using System.IO;
@@ -125,7 +126,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Caixa
 
                     Copy(tempPath, _configuracoesDaInstalacao.DiretorioDeInstalacao);
 
-                    CreateShortcut("Pritatec Caixa", Path.Combine(_configuracoesDaInstalacao.DiretorioDeInstalacao, "Pritatec.Pdv"), "PritatecPdv.exe");
+                    CreateShortcut(Constants.PritatecCaixaShortcutName, Path.Combine(_configuracoesDaInstalacao.DiretorioDeInstalacao, "Pritatec.Pdv"), Constants.PritatecCaixaExecutavel);
                 }
                 else
                 {
@@ -142,7 +143,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Caixa
 
         private bool UpdateProgramsAndFeatures()
         {
-            return UpdateProgramsAndFeatures("{AFC6E936-89D0-457C-8575-25BD3E4AE208}", "Pritatec Caixa", Path.Combine(_configuracoesDaInstalacao.DiretorioDeInstalacao, "Pritatec.Pdv", "PritatecPdv.exe"));
+            return UpdateProgramsAndFeatures(Constants.PritatecCaixaGuid, "Pritatec Caixa", Path.Combine(_configuracoesDaInstalacao.DiretorioDeInstalacao, "Pritatec.Pdv", Constants.PritatecCaixaExecutavel));
         }
 
         private bool VerifyInstallConditions()

@@ -93,7 +93,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Loja
                     // updater files are first written to the install folder and then deleted
                     // there.
                     if (_configuracoesDaInstalacao.PontoAdicional) RemoverArquivosNaoUtilizadosNoPontoAdicional();
-                    CreateShortcut("Pritatec Loja", Path.Combine(_configuracoesDaInstalacao.DiretorioDeInstalacao, "Pritatec.Loja"), "Pritatec.exe");
+                    CreateShortcut(Constants.PritatecLojaShortcutName, Path.Combine(_configuracoesDaInstalacao.DiretorioDeInstalacao, "Pritatec.Loja"), Constants.PritatecLojaExecutavel);
                 }
                 else
                 {
@@ -127,7 +127,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Loja
 
         private bool UpdateProgramsAndFeatures()
         {
-            return UpdateProgramsAndFeatures("{EAB52E12-1568-469C-A286-D074475ACD26}", "Pritatec Loja", Path.Combine(_configuracoesDaInstalacao.DiretorioDeInstalacao, "Pritatec.Loja", "Pritatec.exe"));
+            return UpdateProgramsAndFeatures(Constants.PritatecLojaGuid, "Pritatec Loja", Path.Combine(_configuracoesDaInstalacao.DiretorioDeInstalacao, "Pritatec.Loja", Constants.PritatecLojaExecutavel));
         }
 
 
@@ -139,7 +139,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.Loja
                 // The key is opened with write access, so without rights to write under
                 // LocalMachine the open throws and the catch reports Caixa as not installed.
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(PritatecEnvironment.UsedRegistryKey, true))
-                using (RegistryKey caixa = key?.OpenSubKey("{AFC6E936-89D0-457C-8575-25BD3E4AE208}", true))
+                using (RegistryKey caixa = key?.OpenSubKey(Constants.PritatecCaixaGuid, true))
                     return caixa != null;
             }
             catch

@@ -2,6 +2,7 @@ using Pritatec.Setup.Core.Domain;
 using Pritatec.Setup.Core.Domain.Interfaces;
 using Pritatec.Setup.Core.Extensions;
 using Pritatec.Setup.Core.Services.InstallSteps;
+using Pritatec.Setup.Core.Utils;
 using Pritatec.Setup.Core.Utils.Interfaces;
 using SevenZip;
 using System.IO;
@@ -98,7 +99,7 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.MultiSat
                     if (_cancellationToken.IsCancellationRequested) return false;
 
                     Copy(tempPath, _configuracoesDaInstalacao.DiretorioDeInstalacao);
-                    CreateShortcut("Pritatec MultiSat", Path.Combine(_configuracoesDaInstalacao.DiretorioDeInstalacao, "Pritatec.MultiSat"), "PritatecMultiSat.exe");
+                    CreateShortcut(Constants.PritatecMultiSatShortcutName, Path.Combine(_configuracoesDaInstalacao.DiretorioDeInstalacao, "Pritatec.MultiSat"), Constants.PritatecMultiSatExecutavel);
                 }
                 else
                 {
@@ -116,9 +117,9 @@ namespace Pritatec.Setup.Core.Services.InstallSteps.Pritatec.MultiSat
             // This GUID identifies the installed-programs entry. Keep it unchanged across versions
             // so the same entry is updated.
             return UpdateProgramsAndFeatures(
-                "{E6CA4DCE-21CD-44D6-B48D-E67D23E27F20}",
+                Constants.PritatecMultiSatGuid,
                 "Pritatec MultiSat",
-                Path.Combine(_configuracoesDaInstalacao.DiretorioDeInstalacao, "Pritatec.MultiSat", "PritatecMultiSat.exe"));
+                Path.Combine(_configuracoesDaInstalacao.DiretorioDeInstalacao, "Pritatec.MultiSat", Constants.PritatecMultiSatExecutavel));
         }
 
         /// <summary>
